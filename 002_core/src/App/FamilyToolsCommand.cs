@@ -35,8 +35,7 @@ namespace FamilyTools.App
                 }
 
                 // Open main window
-                var mainWindow = new MainWindow(document);
-                mainWindow.ShowDialog();
+                ShowMainWindow(document);
 
                 return Result.Succeeded;
             }
@@ -46,6 +45,13 @@ namespace FamilyTools.App
                 TaskDialog.Show("FamilyTools Error", ex.ToString());
                 return Result.Failed;
             }
+        }
+
+        // Окно WPF загружается только здесь: проверки выше не зависят от WPF
+        private static void ShowMainWindow(Document document)
+        {
+            var mainWindow = new MainWindow(document);
+            mainWindow.ShowDialog();
         }
     }
 }

@@ -1,0 +1,14 @@
+namespace FamiliesInfo.Core.Models
+{
+    /// <summary>
+    /// Серьезность нарушения
+    /// </summary>
+    public enum ViolationSeverity
+    {
+        /// <summary>Ошибка</summary>
+        Error,
+
+        /// <summary>Предупреждение</summary>
+        Warning
+    }
+}
