@@ -15,6 +15,7 @@ namespace FamilyTools.Tests
     public abstract class FamilyFixture : IDisposable
     {
         private readonly TextReader _input = Console.In;
+        private readonly TextWriter _output = Console.Out;
 
         protected FamilyFixture()
         {
@@ -51,6 +52,7 @@ namespace FamilyTools.Tests
         public void Dispose()
         {
             Console.SetIn(_input);
+            Console.SetOut(_output);
             Directory.Delete(Folder, true);
         }
     }

@@ -40,6 +40,12 @@ namespace FamilyTools.Core.Tools.Parameters
 
         protected override ToolResult ExecuteInternal()
         {
+            // Окно переиспользует инструмент: результаты прошлого запуска не переносятся
+            _definitionGroups.Clear();
+            _createdParameters.Clear();
+            _replacedParameters.Clear();
+            _formulaValues.Clear();
+
             _definitionFile = Document.Application.OpenSharedParameterFile();
             
             if (_definitionFile == null)
