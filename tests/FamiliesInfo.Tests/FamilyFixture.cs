@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Text.Json.Nodes;
 using Autodesk.Revit.ApplicationServices;
 using FamiliesInfo.App;
 using FamiliesInfo.Core.Models;
@@ -43,6 +45,14 @@ namespace FamiliesInfo.Tests
 
         protected ValidationResult Validate(string fileName, string json)
             => Services.GetRequiredService<IValidationService>().Validate(Write(fileName, json));
+
+        protected ValidationResult Validate(string fileName, JsonObject family) => Validate(fileName, family.ToJsonString());
+
+        protected ValidationResult Validate(JsonObject family) => Validate(Families.AirTerminalFile, family);
+
+        /// <summary>Коды правил нарушений и предупреждений, по порядку.</summary>
+        protected static string[] Ids(ValidationResult result)
+            => result.Violations.Concat(result.Warnings).Select(v => v.RuleId).Distinct().OrderBy(id => id, StringComparer.Ordinal).ToArray();
 
         /// <summary>Записывает settings.json с выбранным разделом (как его сохраняет окно).</summary>
         protected void SelectDivision(MepDivision division)

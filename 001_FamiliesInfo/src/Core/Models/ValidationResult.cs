@@ -75,7 +75,7 @@ namespace FamiliesInfo.Core.Models
         /// <summary>Отметить как валидное</summary>
         public void MarkAsValid()
         {
-            if (Violations.Count == 0)
+            if (Violations.Count == 0 && Warnings.Count == 0)
                 Status = ValidationStatus.Valid;
         }
 

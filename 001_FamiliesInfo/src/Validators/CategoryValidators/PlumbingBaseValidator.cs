@@ -139,7 +139,7 @@ namespace FamiliesInfo.Core.Validators.CategoryValidators
             try
             {
                 var flowRateParam = connector.get_Parameter(BuiltInParameter.RBS_DUCT_FLOW_PARAM);
-                return true;
+                return flowRateParam != null && familyDoc.FamilyManager?.GetAssociatedFamilyParameter(flowRateParam) != null;
             }
             catch
             {

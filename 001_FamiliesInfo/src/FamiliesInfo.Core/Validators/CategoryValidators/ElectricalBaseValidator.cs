@@ -48,7 +48,7 @@ namespace FamiliesInfo.Core.Validators.CategoryValidators
 
         protected Autodesk.Revit.DB.Domain? GetConnectorDomain(Autodesk.Revit.DB.ConnectorElement connector)
         {
-            return null;
+            return connector.Domain;
         }
 
         protected bool HasServiceZone(Autodesk.Revit.DB.Document familyDoc)

@@ -18,8 +18,8 @@ namespace FamiliesInfo.Core.Services
         private readonly IReadOnlyList<IFamilyValidator> _validators;
         private readonly ISettingsService _settingsService;
         private readonly IValidationRulesService? _rulesService;
-        private readonly ValidationSettings _settings;
-        private readonly ValidationRulesConfig? _rulesConfig;
+        private ValidationSettings _settings;
+        private ValidationRulesConfig? _rulesConfig;
         private readonly Application _application;
 
         public ValidationService(
@@ -47,6 +47,10 @@ namespace FamiliesInfo.Core.Services
             var familyInfo = new FamilyInfo(filePath);
             var result = new ValidationResult(familyInfo);
             Document? doc = null;
+
+            // Раздел и включённые правила могли измениться в окне после создания сервиса
+            _settings = _settingsService.Load();
+            _rulesConfig = _rulesService?.LoadRules();
 
             try
             {
@@ -197,7 +201,7 @@ namespace FamiliesInfo.Core.Services
         {
             // Проверяем divisions
             var divisions = validator.ApplicableDivisions;
-            if (!divisions.Contains(MepDivision.None) && !divisions.Contains(_settings.SelectedDivision))
+            if (!divisions.Contains(MepDivision.None) && !divisions.Contains(MepDivision.All) && !divisions.Contains(_settings.SelectedDivision))
                 return false;
 
             // Проверяем категорию
