@@ -26,7 +26,8 @@ namespace FamiliesInfo.Core.Validators
 
         public override string Name => "Наименование файла";
         public override string Category => "Наименование";
-        public override int Priority => 10;
+        // После NestedFamilyValidator (25): F07 читает собранные им вложенные семейства
+        public override int Priority => 26;
 
         public override IEnumerable<RuleViolation> Validate(Document familyDoc, FamilyInfo familyInfo)
         {
