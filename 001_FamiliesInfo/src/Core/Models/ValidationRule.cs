@@ -76,6 +76,10 @@ namespace FamiliesInfo.Core.Models
             {
                 try
                 {
+                    // System.Text.Json читает значения object из файла правил как JsonElement
+                    if (value is System.Text.Json.JsonElement element)
+                        value = element.ValueKind == System.Text.Json.JsonValueKind.Number ? element.GetDouble() : element.ToString();
+
                     if (value is T typedValue)
                         return typedValue;
                     
