@@ -336,7 +336,7 @@ public class MainViewModel : INotifyPropertyChanged, IDisposable
             Views.AboutWindow aboutWindow = new();
             var owner = System.Windows.Application.Current?.Windows
                 .OfType<Window>()
-                .FirstOrDefault(w => w.IsActive);
+                .FirstOrDefault(IsActiveWindow);
             if (owner is not null)
             {
                 aboutWindow.Owner = owner;
@@ -348,6 +348,9 @@ public class MainViewModel : INotifyPropertyChanged, IDisposable
             StatusText = $"Ошибка: {ex.Message}";
         }
     }
+
+    // Не лямбда: тип Window не должен попадать в общий класс лямбд модели (очередь работает без WPF)
+    private static bool IsActiveWindow(Window window) => window.IsActive;
 
     #endregion
 
@@ -361,7 +364,7 @@ public class MainViewModel : INotifyPropertyChanged, IDisposable
 
         var owner = System.Windows.Application.Current?.Windows
             .OfType<Window>()
-            .FirstOrDefault(w => w.IsActive);
+            .FirstOrDefault(IsActiveWindow);
 
         var result = owner is not null
             ? dialog.ShowDialog(new Win32WindowWrapper(new System.Windows.Interop.WindowInteropHelper(owner).Handle))
