@@ -164,7 +164,7 @@ namespace Autodesk.Revit.DB
                 if (element.IdValue == 0)
                     element.IdValue = nextId++;
             }
-            var nextKey = _data.Parameters.Concat<object>(_data.Types).Count() + 1;
+            var nextKey = _data.Parameters.Select(p => p.Key).Concat(_data.Types.Select(t => t.Key)).DefaultIfEmpty(0).Max() + 1;
             foreach (var parameter in _data.Parameters.Where(p => p.Key == 0))
                 parameter.Key = nextKey++;
             foreach (var type in _data.Types.Where(t => t.Key == 0))

@@ -54,9 +54,9 @@ namespace Autodesk.Revit.DB
 
     public enum StorageType { None, Integer, Double, String, ElementId }
 
-    public enum ConnectorProfileType { Invalid = -1, Round = 0, Rectangular = 1, Oval = 2 }
+    public enum ConnectorProfileType { Round = 0, Rectangular = 1, Oval = 2 }
 
-    public enum Domain { DomainUndefined, DomainHvac, DomainElectrical, DomainPiping, DomainCableTrayConduit }
+    public enum Domain { DomainUndefined, DomainHvac, DomainCableTrayConduit }
 
     public enum PartType
     {
@@ -72,13 +72,13 @@ namespace Autodesk.Revit.DB
 
     public enum ViewDetailLevel { Undefined = 0, Coarse = 1, Medium = 2, Fine = 3 }
 
-    public enum DisplayStyle { Undefined, Wireframe, ShadingWithEdges }
+    public enum DisplayStyle { Undefined, ShadingWithEdges }
 
-    public enum ViewDuplicateOption { Duplicate, WithDetailing }
+    public enum ViewDuplicateOption { WithDetailing }
 
     public enum UnitType { UT_Undefined, UT_Length, UT_Number }
 
-    public enum DisplayUnitType { DUT_UNDEFINED, DUT_MILLIMETERS, DUT_GENERAL }
+    public enum DisplayUnitType { DUT_UNDEFINED, DUT_MILLIMETERS }
 
     public enum DetachFromCentralOption { DoNotDetach }
 }
