@@ -156,14 +156,14 @@ namespace Autodesk.Revit.DB
         [JsonInclude, JsonPropertyName("displayStyle")] public DisplayStyle DisplayStyle { get; set; }
         [JsonInclude, JsonPropertyName("annotationsHidden")] public bool AreAnnotationCategoriesHidden { get; set; }
 
-        /// <summary>Имя вида уникально в документе, как в Revit.</summary>
+        /// <summary>Имя вида уникально среди видов того же типа, как в Revit.</summary>
         [JsonIgnore]
         public override string Name
         {
             get => NameValue;
             set
             {
-                if (Document != null && Document.Elements.OfType<View>().Any(v => v != this && v.NameValue == value))
+                if (Document != null && Document.Elements.OfType<View>().Any(v => v != this && v.ViewType == ViewType && v.NameValue == value))
                     throw new ArgumentException($"Name '{value}' is already in use.");
                 NameValue = value;
             }
@@ -188,7 +188,7 @@ namespace Autodesk.Revit.DB
             Document!.EnsureModifiable();
             var copy = Document.CloneElement(this);
             var index = 1;
-            while (Document.Elements.OfType<View>().Any(v => v.NameValue == $"{NameValue} Copy {index}"))
+            while (Document.Elements.OfType<View>().Any(v => v.ViewType == ViewType && v.NameValue == $"{NameValue} Copy {index}"))
                 index++;
             copy.NameValue = $"{NameValue} Copy {index}";
             return copy.Id;
@@ -206,7 +206,7 @@ namespace Autodesk.Revit.DB
                 throw new ArgumentException("viewFamilyTypeId is not a 3D view family type.");
             var view = new View3D { ViewType = ViewType.ThreeD };
             var index = 1;
-            while (document.Elements.OfType<View>().Any(v => v.NameValue == $"{{3D}} {index}"))
+            while (document.Elements.OfType<View>().Any(v => v.ViewType == ViewType.ThreeD && v.NameValue == $"{{3D}} {index}"))
                 index++;
             view.NameValue = $"{{3D}} {index}";
             document.AddElement(view);

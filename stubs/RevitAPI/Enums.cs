@@ -56,7 +56,7 @@ namespace Autodesk.Revit.DB
 
     public enum ConnectorProfileType { Round = 0, Rectangular = 1, Oval = 2 }
 
-    public enum Domain { DomainUndefined, DomainHvac, DomainCableTrayConduit }
+    public enum Domain { DomainUndefined = 0, DomainHvac = 1, DomainElectrical = 2, DomainPiping = 3, DomainCableTrayConduit = 4 }
 
     public enum PartType
     {

@@ -159,6 +159,13 @@ namespace Autodesk.Revit.DB
         {
             _document.EnsureModifiable();
             parameter.Formula = formula;
+            // Формулу-константу (текст в кавычках или число) Revit сразу вычисляет в значение каждого типоразмера
+            var literal = formula is { Length: >= 2 } && formula[0] == '"' && formula[formula.Length - 1] == '"'
+                ? formula.Substring(1, formula.Length - 2)
+                : double.TryParse(formula, NumberStyles.Float, CultureInfo.InvariantCulture, out _) ? formula : null;
+            if (literal != null)
+                foreach (var type in Data.Types)
+                    type.Values[parameter.Name] = literal;
         }
 
         public void Set(FamilyParameter parameter, string value)

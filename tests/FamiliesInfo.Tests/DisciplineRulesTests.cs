@@ -64,6 +64,7 @@ namespace FamiliesInfo.Tests
 
         private static JsonObject Plumbing(string name, string maker, string category, string partType) => Renamed(name, maker, category)
             .Set("familyParameters", JsonNode.Parse($$"""[ { "name": "FAMILY_CONTENT_PART_TYPE", "value": "{{partType}}" } ]"""))
+            .SetDomain("DomainPiping")
             .SetConnector("RBS_DUCT_SYSTEM_TYPE_PARAM", null)
             .SetConnector("RBS_PIPE_SYSTEM_TYPE_PARAM", "Бытовая канализация");
 

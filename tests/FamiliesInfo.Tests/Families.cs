@@ -87,6 +87,13 @@ namespace FamiliesInfo.Tests
             return family;
         }
 
+        /// <summary>Домен первого коннектора.</summary>
+        public static JsonObject SetDomain(this JsonObject family, string domain)
+        {
+            family["elements"]!.AsArray().First(e => (string?)e!["class"] == "ConnectorElement")!["domain"] = domain;
+            return family;
+        }
+
         /// <summary>Параметр первого коннектора (null — убрать).</summary>
         public static JsonObject SetConnector(this JsonObject family, string parameter, string? value, string? associated = null)
         {

@@ -21,7 +21,7 @@ namespace FamiliesInfo.Tests
             var results = new[]
             {
                 Validate(Families.AirTerminal()),
-                Validate("Р1_ОБР_Фанкойл_Вентс_2024.rfa", Families.AirTerminal().Set("category", "OST_MechanicalEquipment").Set("categoryName", "Оборудование").RemoveElements("View3D")),
+                Validate("Р1_ОБР_Фанкойл_Вентс_2024.rfa", Families.AirTerminal().Set("category", "OST_MechanicalEquipment").Set("categoryName", "Оборудование").RemoveElements("View3D").SetDomain("DomainPiping")),
                 validation.Validate(broken)
             };
             var output = Path.Combine(Folder, "Отчет.xlsx");
@@ -43,6 +43,9 @@ namespace FamiliesInfo.Tests
             Assert.Equal("1", terminals.Cell(2, headers.IndexOf("Кол-во коннекторов") + 1).GetString());
             Assert.Equal("Приточный воздух", terminals.Cell(2, headers.IndexOf("Коннектор 1: Классификация") + 1).GetString());
             Assert.Equal("Решетка вентиляционная", terminals.Cell(2, headers.IndexOf("GP_Наименование") + 1).GetString());
+            var equipment = workbook.Worksheet("Оборудование");
+            var equipmentHeaders = equipment.Row(1).CellsUsed().Select(c => c.GetString()).ToList();
+            Assert.Equal("DomainPiping", equipment.Cell(2, equipmentHeaders.IndexOf("Коннектор 1: Domain") + 1).GetString());
         }
 
         [Fact]

@@ -35,7 +35,8 @@ namespace FamilyTools.Tests
         {
             WriteSharedParameterFile();
             var document = Open("""
-                { "parameters": [ { "name": "GP_Масса", "shared": true, "storageType": "Double", "group": "INVALID" } ] }
+                { "parameters": [ { "name": "GP_Масса", "shared": true, "storageType": "Double", "group": "INVALID" } ],
+                  "types": [ { "name": "Тип 1" }, { "name": "Тип 2" } ] }
                 """);
 
             var result = Run(document, AddGp);
@@ -52,6 +53,7 @@ namespace FamilyTools.Tests
             var quantity = manager.get_Parameter("GP_Количество");
             Assert.True(quantity.IsInstance);
             Assert.False(quantity.IsDeterminedByFormula);
+            Assert.All(manager.Types, type => Assert.Equal(("шт.", 1.0), (type.AsString(unit), type.AsDouble(quantity))));
             var mass = manager.get_Parameter("GP_Масса");
             Assert.Equal(BuiltInParameterGroup.PG_CONSTRUCTION, mass.Definition.ParameterGroup);
             Assert.True(mass.IsShared);

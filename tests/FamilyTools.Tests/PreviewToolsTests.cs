@@ -71,9 +71,10 @@ namespace FamilyTools.Tests
         }
 
         [Fact]
-        public void CreatePlanPreview_DuplicatesFloorPlanAsPreview()
+        public void CreatePlanPreview_DuplicatesFloorPlanAsPreview_BesideThe3DPreview()
         {
             var document = Open(Family(0));
+            Run(document, "Создать 3D превью"); // имя вида уникально только среди видов того же типа
 
             var result = Run(document, "Создать план превью");
 
