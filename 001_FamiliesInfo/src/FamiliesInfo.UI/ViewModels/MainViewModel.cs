@@ -680,7 +680,7 @@ public class MainViewModel : INotifyPropertyChanged, IDisposable
                 UpdateStatusMessage();
 
                 // Обновляем UI для отображения встроенного элемента статуса
-                System.Windows.Application.Current.Dispatcher.Invoke(() => { }, System.Windows.Threading.DispatcherPriority.Render);
+                System.Windows.Application.Current?.Dispatcher?.Invoke(() => { }, System.Windows.Threading.DispatcherPriority.Render);
             }
             catch (Exception ex)
             {
