@@ -116,6 +116,7 @@ namespace FamiliesInfo.Tests
 
             var result = Validate("Р1_ОБР_Радиатор_Kermi_2024.rfa", radiator);
             var ductOnly = Validate("Р1_ОБР_Радиатор_Kermi_2024.rfa", radiator.SetConnector("RBS_PIPE_SYSTEM_TYPE_PARAM", null));
+            var roundDuct = Validate("Р1_ОБР_Вентилятор_Вентс_2024.rfa", radiator.SetDomain("DomainHvac").SetConnector("RBS_CONNECTOR_DIAMETER_PARAM", "0.66"));
 
             Assert.Equal(new[] { "S04", "S05" }, Ids(result));
             Assert.Equal(
@@ -123,6 +124,7 @@ namespace FamiliesInfo.Tests
                         "Отопительный прибор: отсутствует параметр 'GP_Тепловая мощность'", "Отопительный прибор: отсутствует коннектор обратной жидкости (Return Hydronic)" },
                 result.Violations.Select(v => v.Description));
             Assert.DoesNotContain("S04", Ids(ductOnly));
+            Assert.DoesNotContain("S04", Ids(roundDuct));
         }
 
         [Fact]

@@ -143,9 +143,9 @@ namespace FamiliesInfo.Core.Validators.CategoryValidators
                 var classification = GetPipeSystemClassification(c);
                 if (classification != null)
                     return true;
-                // Дополнительная проверка: если есть параметр диаметра трубы
+                // Дополнительная проверка: если есть параметр диаметра трубы (у круглых воздуховодов он тоже есть)
                 var diameterParam = c.get_Parameter(BuiltInParameter.RBS_CONNECTOR_DIAMETER_PARAM);
-                if (diameterParam != null && diameterParam.HasValue)
+                if (diameterParam != null && diameterParam.HasValue && c.Domain == Domain.DomainPiping)
                     return true;
                 // Проверка классификации систем трубопровода
                 var sysClassParam = c.get_Parameter(BuiltInParameter.RBS_PIPE_SYSTEM_CLASSIFICATION_PARAM);
