@@ -33,6 +33,8 @@ namespace FamiliesInfo.Tests
                 workbook.Worksheets.Select(s => s.Name));
             var summary = workbook.Worksheet("Сводка");
             Assert.Equal(new[] { 3.0, 1.0, 1.0, 1.0 }, new[] { "A4", "C4", "E4", "G4" }.Select(c => summary.Cell(c).GetDouble()));
+            Assert.Equal(new[] { 16.0, 24.0 }, new[] { "A1", "A4" }.Select(c => summary.Cell(c).Style.Font.FontSize));
+            Assert.Equal("B9:B10", summary.ConditionalFormats.Single().Ranges.Single().RangeAddress.ToString());
             var issues = workbook.Worksheet("Ошибки и предупреждения");
             Assert.StartsWith("▼ Р1_ОБР_Фанкойл_Вентс_2024.rfa (", issues.Cell("A1").GetString());
             Assert.Contains(issues.Column(1).CellsUsed(), c => c.GetString() == "GE01");

@@ -32,11 +32,11 @@ namespace FamiliesInfo.Export
         /// </summary>
         public void Build()
         {
+            FormatSheet();
             BuildHeader();
             BuildKpiCards();
             BuildCategoryStatistics();
             BuildTopViolations();
-            FormatSheet();
         }
 
         /// <summary>
@@ -173,14 +173,17 @@ namespace FamiliesInfo.Export
                 mergeRange.Style.Border.SetOutsideBorder(XLBorderStyleValues.Thin);
                 mergeRange.Style.Border.SetOutsideBorderColor(ColorScheme.Border);
                 
-                // Add Data Bar
-                var dataBarRange = _sheet.Range(row, startCol + 1, row, startCol + 1);
+                row++;
+            }
+
+            // Add Data Bar: one over all counts, so that the bars compare categories
+            if (categoryStats.Count > 0)
+            {
+                var dataBarRange = _sheet.Range(startRow + 1, startCol + 1, row - 1, startCol + 1);
                 dataBarRange.AddConditionalFormat()
                     .DataBar(ColorScheme.Primary, false)
                     .LowestValue()
                     .HighestValue();
-                
-                row++;
             }
 
             // Set column widths
@@ -259,7 +262,7 @@ namespace FamiliesInfo.Export
         }
 
         /// <summary>
-        /// Finalizes sheet formatting.
+        /// Sets sheet-wide formatting before the cells are styled (it applies to every existing cell).
         /// </summary>
         private void FormatSheet()
         {
