@@ -376,6 +376,26 @@ public class MainViewModel : INotifyPropertyChanged, IDisposable
         LoadFilesFromFolder(dialog.SelectedPath);
     }
 
+    /// <summary>
+    /// Файлы семейств в папке и во всех подпапках; подпапки без доступа пропускаются
+    /// </summary>
+    internal static List<string> GetFamilyFiles(string folderPath)
+    {
+        var files = new List<string>(Directory.GetFiles(folderPath, "*.rfa"));
+        foreach (var subfolder in Directory.GetDirectories(folderPath))
+        {
+            try
+            {
+                files.AddRange(GetFamilyFiles(subfolder));
+            }
+            catch (UnauthorizedAccessException)
+            {
+                // Нет доступа к папке - пропускаем
+            }
+        }
+        return files;
+    }
+
     private void LoadFilesFromFolder(string folderPath)
     {
         try
@@ -391,7 +411,7 @@ public class MainViewModel : INotifyPropertyChanged, IDisposable
             IEnumerable<string> allRfaFiles;
             try
             {
-                allRfaFiles = Directory.EnumerateFiles(folderPath, "*.rfa", SearchOption.AllDirectories);
+                allRfaFiles = GetFamilyFiles(folderPath);
             }
             catch (Exception ex)
             {
@@ -679,8 +699,8 @@ public class MainViewModel : INotifyPropertyChanged, IDisposable
                 ProgressText = $"{current} / {totalCount}";
                 UpdateStatusMessage();
 
-                // Обновляем UI для отображения встроенного элемента статуса
-                System.Windows.Application.Current?.Dispatcher?.Invoke(() => { }, System.Windows.Threading.DispatcherPriority.Render);
+                // Обновляем UI для отображения встроенного элемента статуса и обрабатываем ввод (кнопка «Отмена»)
+                System.Windows.Application.Current?.Dispatcher?.Invoke(() => { }, System.Windows.Threading.DispatcherPriority.Background);
             }
             catch (Exception ex)
             {

@@ -53,8 +53,7 @@ namespace FamiliesInfo.UI.Views
                     // Handle folder drop
                     try
                     {
-                        foreach (var file in System.IO.Directory.EnumerateFiles(
-                            item, "*.rfa", System.IO.SearchOption.AllDirectories))
+                        foreach (var file in MainViewModel.GetFamilyFiles(item))
                         {
                             viewModel.AddFamilyFilePublic(file);
                         }
