@@ -21,7 +21,7 @@ namespace FamiliesInfo.Tests
             };
             var viewModel = new MainViewModel(Services);
             foreach (var file in files.Concat(new[] { files[0].ToUpperInvariant() }))
-                viewModel.AddFamilyFilePublic(file);
+                viewModel.AddDroppedFile(file);
             viewModel.RefreshAfterDrop();
             return viewModel;
         }

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using FamiliesInfo.Core.Models;
 
 namespace FamiliesInfo.Core.Models
 {

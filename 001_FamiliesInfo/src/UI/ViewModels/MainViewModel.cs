@@ -38,7 +38,7 @@ public class MainViewModel : INotifyPropertyChanged, IDisposable
     public bool HasRecentFolders => RecentFolders.Count > 0;
 
     /// <summary>
-    /// Получает current version of Revit from application context
+    /// Gets current version of Revit from application context
     /// </summary>
     public static string CurrentRevitVersion { get; private set; } = "Unknown";
     
@@ -66,7 +66,7 @@ public class MainViewModel : INotifyPropertyChanged, IDisposable
                 }
                 else
                 {
-                    _settingsViewModel = new SettingsViewModel((ISettingsService)new SettingsService(), Enumerable.Empty<IFamilyValidator>());
+                    _settingsViewModel = new SettingsViewModel(new SettingsService(), Enumerable.Empty<IFamilyValidator>());
                 }
             }
             return _settingsViewModel;
@@ -74,7 +74,7 @@ public class MainViewModel : INotifyPropertyChanged, IDisposable
     }
 
     /// <summary>
-    /// Список доступных отделов (Фаза 3.2)
+    /// Список доступных отделов
     /// </summary>
     public List<DivisionItem> DivisionOptions { get; } = [
         new DivisionItem(MepDivision.HVAC, "ОВ - Вентиляция"),
@@ -316,7 +316,7 @@ public class MainViewModel : INotifyPropertyChanged, IDisposable
 
     private void ExecuteOpenRecentFolder(string? folderPath)
     {
-        if (string.IsNullOrEmpty(folderPath) || !System.IO.Directory.Exists(folderPath))
+        if (string.IsNullOrEmpty(folderPath) || !Directory.Exists(folderPath))
         {
             StatusText = $"Папка не найдена: {folderPath}";
             return;
@@ -525,7 +525,7 @@ public class MainViewModel : INotifyPropertyChanged, IDisposable
         }
     }
 
-    public void AddFamilyFilePublic(string filePath)
+    public void AddDroppedFile(string filePath)
     {
         AddFamilyFile(filePath);
     }
@@ -643,9 +643,9 @@ public class MainViewModel : INotifyPropertyChanged, IDisposable
         _logService?.Action($"Start validation: {selectedItems.Count} families");
 
         // Устанавливаем статус "В процессе" для всех выбранных элементов
-        foreach (var kv in selectedItems)
+        foreach (var item in selectedItems)
         {
-            kv.Status = ValidationStatus.InProgress;
+            item.Status = ValidationStatus.InProgress;
         }
 
         IsValidating = true;
@@ -812,7 +812,7 @@ public class MainViewModel : INotifyPropertyChanged, IDisposable
 
     #endregion
 
-    #region Division Selection (Фаза 3.2)
+    #region Division Selection
 
     private void SaveDivisionSelection()
     {
@@ -825,7 +825,7 @@ public class MainViewModel : INotifyPropertyChanged, IDisposable
 
     #endregion
 
-    #region Mismatch Handling (Фаза 3.5)
+    #region Mismatch Handling
 
     private void UpdateAllMismatchStatuses()
     {

@@ -7,7 +7,6 @@ using FamiliesInfo.Core.Models;
 using FamiliesInfo.Core.Services;
 using FamiliesInfo.Core.Validators;
 using FamiliesInfo.Export;
-using FamiliesInfo.UI.ViewModels;
 using Microsoft.Win32;
 
 namespace FamiliesInfo.UI.ViewModels
@@ -93,7 +92,7 @@ namespace FamiliesInfo.UI.ViewModels
                     // Вызываем экспорт
                     exporter.Export(saveFileDialog.FileName);
 
-                    StatusMessage = $"✅ Справочник успешно экспортирован";
+                    StatusMessage = "✅ Справочник успешно экспортирован";
                 }
                 catch (Exception ex)
                 {

@@ -12,8 +12,7 @@ namespace FamiliesInfo.UI.Views
         public MainWindow(IServiceProvider services)
         {
             InitializeComponent();
-            var viewModel = new MainViewModel(services);
-            DataContext = viewModel;
+            DataContext = new MainViewModel(services);
         }
 
         /// <summary>
@@ -55,7 +54,7 @@ namespace FamiliesInfo.UI.Views
                     {
                         foreach (var file in MainViewModel.GetFamilyFiles(item))
                         {
-                            viewModel.AddFamilyFilePublic(file);
+                            viewModel.AddDroppedFile(file);
                         }
                     }
                     catch
@@ -66,7 +65,7 @@ namespace FamiliesInfo.UI.Views
                 else if (item.EndsWith(".rfa", StringComparison.OrdinalIgnoreCase))
                 {
                     // Handle file drop
-                    viewModel.AddFamilyFilePublic(item);
+                    viewModel.AddDroppedFile(item);
                 }
             }
             
