@@ -9,7 +9,7 @@ namespace FamiliesInfo.Rules
     {
 
         /// <summary>
-        /// Категории, относящиеся к слаботочке (innershell).
+        /// Категории, относящиеся к слаботочке.
         /// </summary>
         public static readonly HashSet<int> LowCurrentCategories = new()
         {
@@ -19,11 +19,11 @@ namespace FamiliesInfo.Rules
             -2008079   // OST_SecurityDevices
         };
 
-        #region Principal
+        #region Короба
         public static readonly string CableTrayDiameterParameter = "Р1_Диаметр короба";
         #endregion
 
-        #region Выравнивание
+        #region Размещение
 
         /// <summary>
         /// Параметр углового размещения семейства.

@@ -3,19 +3,19 @@ using System.Collections.Generic;
 namespace FamiliesInfo.Rules
 {
     /// <summary>
-    /// Правила привязки для категорий Сантехники (Private).
+    /// Правила привязки для категорий Сантехники.
     /// </summary>
     public static class PlumbingRules
     {
-        #region Principal
+        #region Коллекторы
         public const string TagsParameter = "Р1_Теги";
         public const string AutoMepTraceTag = "AutomaticMEPTrace";
         #endregion
-        #region Performance
+        #region Ревизии
         public const string DirectionParameter = "Р1_Направление";
         #endregion
 
-        #region Выравнивание
+        #region Диаметры резьбы и зона обслуживания
 
         /// <summary>
         /// Карта диаметров труб для получения подходящих значений
@@ -72,7 +72,7 @@ namespace FamiliesInfo.Rules
         };
         #endregion
 
-        #region Выравнивание
+        #region Ключевые слова
         public static readonly string[] HeatingDeviceKeywords = {  "радиатор", "конвектор", "отопител", "нагреват", "radiator", "heater", "convector", "теплообменник", "калорифер"  };
 
         public static readonly string[] PumpKeywords = {  "насос", "pump", "циркуляц", "circulation"  };
@@ -94,7 +94,7 @@ namespace FamiliesInfo.Rules
         public static readonly string QuantityNewParameter = "GP_Количество_Новый";
         public static readonly string SortingNewParameter = "Р1_Сортировка_Новый";
         #endregion
-        #region Формулы
+        #region Параметр системы
         public static readonly string SystemParameter = "Система";
         #endregion
 

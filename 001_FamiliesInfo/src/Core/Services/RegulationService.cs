@@ -266,8 +266,8 @@ namespace FamiliesInfo.Core.Services
 
         private void AddDefaultParameters(RegulationConfig config)
         {
-            var hvacParams = new[] { "GP_Наименование", "GP_Обозначение", "GP_Код изделия", "GP_Завод-изготовитель" };
-            foreach (var p in hvacParams)
+            var commonParams = new[] { "GP_Наименование", "GP_Обозначение", "GP_Код изделия", "GP_Завод-изготовитель" };
+            foreach (var p in commonParams)
             {
                 config.Parameters.Add(new ParameterRule
                 {

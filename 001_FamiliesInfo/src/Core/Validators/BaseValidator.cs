@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Autodesk.Revit.DB;
-using FamiliesInfo.Core.Interfaces;
 using FamiliesInfo.Core.Models;
 
 namespace FamiliesInfo.Core.Validators

@@ -177,12 +177,12 @@ public class ConnectorValidator : BaseValidator
 
         var familyParamsBound = false;
         var famMgr = familyDoc.FamilyManager;
-        foreach (var param in famMgr.Parameters)
+        foreach (FamilyParameter param in famMgr.Parameters)
         {
-            if (connectorSizeParams.Contains(((FamilyParameter)param).Definition.Name) ||
-                ((FamilyParameter)param).Definition.Name.Contains("Диаметр") ||
-                ((FamilyParameter)param).Definition.Name.Contains("Ширина") ||
-                ((FamilyParameter)param).Definition.Name.Contains("Высота"))
+            if (connectorSizeParams.Contains(param.Definition.Name) ||
+                param.Definition.Name.Contains("Диаметр") ||
+                param.Definition.Name.Contains("Ширина") ||
+                param.Definition.Name.Contains("Высота"))
             {
                 familyParamsBound = true;
                 break;

@@ -121,10 +121,10 @@ namespace FamiliesInfo.Core.Validators
                 {
                     case BuiltInCategory.OST_DuctAccessory: // Арматура воздуховодов
                     case BuiltInCategory.OST_PipeAccessory: // Арматура трубопроводов
-                        return (PartType)(-1);
+                        return PartType.Undefined;
 
                     case BuiltInCategory.OST_DuctTerminal:  // Воздухораспределители
-                        return (PartType)0;
+                        return PartType.Normal;
 
                     case BuiltInCategory.OST_DuctFitting:   // Соединительные детали воздуховодов
                     case BuiltInCategory.OST_PipeFitting:   // Соединительные детали трубопроводов

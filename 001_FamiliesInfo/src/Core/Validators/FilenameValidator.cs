@@ -121,7 +121,7 @@ namespace FamiliesInfo.Core.Validators
             if (foundForbidden.Any())
             {
                 yield return Error("NM02", "Запрещенные символы",
-                    $"Имя файла содержит запрещенные символы",
+                    "Имя файла содержит запрещенные символы",
                     $"Найдены символы: {string.Join(", ", foundForbidden.Select(ch => $"'{ch}'"))}. Текущее имя: {fileName}");
             }
         }

@@ -53,7 +53,7 @@ namespace FamiliesInfo.Core.Validators
                 var basicInfo = BasicFileInfo.Extract(familyInfo.FilePath);
                 string format = basicInfo.Format;
                 
-                System.Text.RegularExpressions.Match fileVersionMatch = System.Text.RegularExpressions.Regex.Match(format ?? "", @"\d{4}");
+                var fileVersionMatch = Regex.Match(format ?? "", @"\d{4}");
                 
                 if (fileVersionMatch.Success)
                 {
@@ -142,7 +142,7 @@ namespace FamiliesInfo.Core.Validators
             else if (types.Count > 1)
             {
                 // Проверяем формат N - Название
-                var regex = new System.Text.RegularExpressions.Regex(@"^\d+\s*-\s*.+$");
+                var regex = new Regex(@"^\d+\s*-\s*.+$");
                 var nonCompliant = new List<string>();
                 foreach (var t in types)
                 {

@@ -28,8 +28,3 @@ namespace FamiliesInfo.Core.Validators
         IEnumerable<RuleViolation> Validate(Document familyDoc, FamilyInfo familyInfo);
     }
 }
-
-namespace FamiliesInfo.Core.Interfaces
-{
-    // Пространство имён, которое подключает BaseValidator; интерфейс валидатора — в FamiliesInfo.Core.Validators
-}

@@ -24,18 +24,16 @@ namespace FamiliesInfo.Core.Validators
             if (genericForm == null)
             {
                 // Если нет GenericForm, ищем Extrusion
-                var extrusion = new FilteredElementCollector(familyDoc)
+                genericForm = new FilteredElementCollector(familyDoc)
                     .OfClass(typeof(Extrusion))
                     .FirstOrDefault() as Element;
-                genericForm = extrusion;
             }
             if (genericForm == null)
             {
                 // Если нет Extrusion, ищем Blend
-                var blend = new FilteredElementCollector(familyDoc)
+                genericForm = new FilteredElementCollector(familyDoc)
                     .OfClass(typeof(Blend))
                     .FirstOrDefault() as Element;
-                genericForm = blend;
             }
 
             if (genericForm == null) yield break; // Нет геометрии для проверки

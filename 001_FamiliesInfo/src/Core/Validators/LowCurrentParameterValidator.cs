@@ -40,9 +40,9 @@ namespace FamiliesInfo.Core.Validators
 
             // LP – Размер файла
             const long MaxFileSizeBytes = 5 * 1024 * 1024;
-            if (!string.IsNullOrEmpty(familyInfo.FilePath) && System.IO.File.Exists(familyInfo.FilePath))
+            if (!string.IsNullOrEmpty(familyInfo.FilePath) && File.Exists(familyInfo.FilePath))
             {
-                var fileInfo = new System.IO.FileInfo(familyInfo.FilePath);
+                var fileInfo = new FileInfo(familyInfo.FilePath);
                 if (fileInfo.Length > MaxFileSizeBytes)
                 {
                     double mb = fileInfo.Length / (1024.0 * 1024.0);

@@ -102,19 +102,19 @@ namespace FamiliesInfo.Core.Validators
             {
                 var parts = nested.Name.Split('_');
                 if (parts.Length < 3 || !parts[0].Equals("Р1", StringComparison.Ordinal)) continue;
-                // Metki start at index 2; 'В' may be in any of them
-                bool hasTagB = false;
+                // Tags start at index 2; 'В' may be in any of them
+                bool hasNestedTag = false;
                 for (int i = 2; i < parts.Length; i++)
                 {
                     var p = parts[i];
                     if (p == "В" || p.Split('-').Any(t => t == "В"))
                     {
-                        hasTagB = true; break;
+                        hasNestedTag = true; break;
                     }
-                    // Stop checking once we pass known metki
+                    // Stop checking once we pass known tags
                     if (!CategoryCodes.KnownTags.Contains(p) && !p.Contains("-")) break;
                 }
-                if (!hasTagB)
+                if (!hasNestedTag)
                     yield return Warning("NF03", "Метка вложенного семейства",
                         $"Вложенное '{nested.Name}' не имеет метку 'В'",
                         "Вложенные семейства должны иметь метку 'В' в поле 3: Р1_КАТ_В_Название");

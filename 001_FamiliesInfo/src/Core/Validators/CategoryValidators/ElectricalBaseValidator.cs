@@ -62,9 +62,9 @@ namespace FamiliesInfo.Core.Validators.CategoryValidators
 
                 // Или геометрию зоны
                 var collector = new Autodesk.Revit.DB.FilteredElementCollector(familyDoc);
-                var symbols = collector.OfClass(typeof(Autodesk.Revit.DB.Family)).Cast<Autodesk.Revit.DB.Family>();
+                var families = collector.OfClass(typeof(Autodesk.Revit.DB.Family)).Cast<Autodesk.Revit.DB.Family>();
                 
-                return symbols.Any(f => f.Name.IndexOf("Зона обслуживания", System.StringComparison.OrdinalIgnoreCase) >= 0);
+                return families.Any(f => f.Name.IndexOf("Зона обслуживания", System.StringComparison.OrdinalIgnoreCase) >= 0);
             }
             catch { }
             return false;

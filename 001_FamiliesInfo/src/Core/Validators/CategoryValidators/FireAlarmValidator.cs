@@ -46,7 +46,7 @@ namespace FamiliesInfo.Core.Validators.CategoryValidators
 
             // Проверка наличия типоразмеров (рекомендуется минимум 3: потолок, стена, балка)
             int typeCount = GetFamilyTypeCount(familyDoc);
-            if (typeCount < 3)
+            if (typeCount < ElectricalRules.FireAlarmRequiredTypeCount)
             {
                 yield return Warning("S08", "Типоразмеры",
                     "Рекомендуется 3 типоразмера по типу размещения (потолок, стена, балка)",

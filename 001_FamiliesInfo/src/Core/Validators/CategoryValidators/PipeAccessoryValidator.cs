@@ -100,7 +100,7 @@ namespace FamiliesInfo.Core.Validators.CategoryValidators
             if (IsCollector(familyName))
             {
                 // Параметр "Р1_Теги" должен содержать "AutomaticMEPTrace"
-                var tagParam = GetParameter(fm, "Р1_Теги");
+                var tagParam = GetParameter(fm, PlumbingRules.TagsParameter);
                 if (tagParam == null)
                 {
                     yield return Error("CR01", "Р1_Теги для коллектора",
@@ -110,7 +110,7 @@ namespace FamiliesInfo.Core.Validators.CategoryValidators
                 else
                 {
                     var tagValue = GetParameterStringValue(fm, tagParam);
-                    if (string.IsNullOrEmpty(tagValue) || !tagValue.Contains("AutomaticMEPTrace"))
+                    if (string.IsNullOrEmpty(tagValue) || !tagValue.Contains(PlumbingRules.AutoMepTraceTag))
                     {
                         yield return Error("CR01", "Р1_Теги для коллектора",
                             "Р1_Теги должен содержать 'AutomaticMEPTrace'",
@@ -123,7 +123,7 @@ namespace FamiliesInfo.Core.Validators.CategoryValidators
             if (IsRevision(familyName))
             {
                 // Параметр типа "Р1_Направление"
-                if (!HasParameter(familyDoc, "Р1_Направление"))
+                if (!HasParameter(familyDoc, PlumbingRules.DirectionParameter))
                 {
                     yield return Error("CR02", "Р1_Направление для ревизии",
                         "Ревизия должна иметь параметр типа Р1_Направление",
@@ -131,7 +131,7 @@ namespace FamiliesInfo.Core.Validators.CategoryValidators
                 }
 
                 // Зона обслуживания - рекомендуется
-                if (!HasParameter(familyDoc, "Р1_Зона обслуживания"))
+                if (!HasParameter(familyDoc, PlumbingRules.ServiceZoneParameter))
                 {
                     yield return Warning("CR03", "Зона обслуживания",
                         "Рекомендуется добавить параметр Р1_Зона обслуживания",
