@@ -15,7 +15,7 @@ namespace FamiliesInfo.App
     /// <summary>
     /// External command for FamiliesInfo add-in
     /// </summary>
-    [Transaction(Autodesk.Revit.Attributes.TransactionMode.Manual)]
+    [Transaction(TransactionMode.Manual)]
     [Regeneration(RegenerationOption.Manual)]
     public class FamiliesInfoCommand : IExternalCommand
     {

@@ -9,7 +9,7 @@ namespace FamiliesInfo.Export
     /// </summary>
     internal static class ConnectorColumnWriter
     {
-        public const int ColumnsPerConnector = 16; // Flow, SystemType, FlowConfig, Shape, Radius, Width, Height, Primary, LinkedId, Domain, Angle, Origin, Direction, Description, Connected, Refs
+        public const int ColumnsPerConnector = 16; // Flow, SystemType, FlowConfig, Shape, Diameter, Width, Height, Primary, LinkedId, Domain, Angle, Origin, Direction, Description, Connected, Refs
 
         /// <summary>
         /// Writes 16 connector columns (Flow through Refs) to the worksheet.
@@ -34,11 +34,11 @@ namespace FamiliesInfo.Export
             // 4. Shape
             sheet.Cell(row, col++).Value = connector.Shape ?? string.Empty;
 
-            // 5. Radius (в мм)
+            // 5. Diameter (в мм)
             if (connector.Radius.HasValue)
             {
-                var radiusInMm = connector.Radius.Value * 2.0 * 304.8;
-                sheet.Cell(row, col++).Value = $"{radiusInMm:F0} мм";
+                var diameterInMm = connector.Radius.Value * 2.0 * 304.8;
+                sheet.Cell(row, col++).Value = $"{diameterInMm:F0} мм";
             }
             else
             {

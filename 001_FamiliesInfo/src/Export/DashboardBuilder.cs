@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using ClosedXML.Excel;
-using FamiliesInfo.Core;
 using FamiliesInfo.Core.Models;
 
 namespace FamiliesInfo.Export

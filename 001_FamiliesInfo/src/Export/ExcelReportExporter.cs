@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using FamiliesInfo.Core;
 using FamiliesInfo.Core.Models;
 using ClosedXML.Excel;
 

@@ -164,8 +164,8 @@ namespace FamiliesInfo.Export
                     // Информация о подключениях
                     headers.Add($"Коннектор {connNum}: Подключен");
                     headers.Add($"Коннектор {connNum}: Кол-во связей");
-                } // Закрываем for
-            } // Закрываем if (maxConnectors > 0)
+                }
+            }
 
             return headers;
         }
