@@ -9,7 +9,7 @@ namespace FamilyTools.App
     /// <summary>
     /// External command for Family Tools add-in
     /// </summary>
-    [Transaction(Autodesk.Revit.Attributes.TransactionMode.Manual)]
+    [Transaction(TransactionMode.Manual)]
     [Regeneration(RegenerationOption.Manual)]
     public class FamilyToolsCommand : IExternalCommand
     {

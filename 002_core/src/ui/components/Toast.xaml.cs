@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using FamilyTools.UI;
 
 namespace FamilyTools.UI.Components
 {

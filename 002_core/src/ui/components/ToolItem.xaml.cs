@@ -1,5 +1,4 @@
 using System.Windows.Controls;
-using FamilyTools.UI;
 
 namespace FamilyTools.UI.Components
 {

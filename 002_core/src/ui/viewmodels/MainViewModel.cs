@@ -10,8 +10,6 @@ using FamilyTools.Core.Tools.Export;
 using FamilyTools.Core.Tools.Naming;
 using FamilyTools.Core.Tools.Parameters;
 using FamilyTools.Core.Tools.Preview;
-using FamilyTools.UI.Components;
-using FamilyTools.UI;
 
 namespace FamilyTools.UI.ViewModels
 {

@@ -8,8 +8,6 @@ using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using FamilyTools.Core.Models;
 using FamilyTools.Core.Tools;
-using FamilyTools.UI.Components;
-using FamilyTools.UI;
 using FamilyTools.UI.ViewModels;
 
 namespace FamilyTools.UI.Views

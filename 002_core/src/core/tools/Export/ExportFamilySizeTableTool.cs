@@ -17,11 +17,11 @@ namespace FamilyTools.Core.Tools.Export
 
         protected override ToolResult ExecuteInternal()
         {
-            var size = FamilySizeTableManager.GetFamilySizeTableManager(
+            var sizeTableManager = FamilySizeTableManager.GetFamilySizeTableManager(
                 Document, 
                 Document.OwnerFamily.Id);
 
-            var tableNames = size.GetAllSizeTableNames();
+            var tableNames = sizeTableManager.GetAllSizeTableNames();
             
             if (tableNames.Count == 0)
             {
@@ -33,7 +33,7 @@ namespace FamilyTools.Core.Tools.Export
 
             foreach (var tableName in tableNames)
             {
-                var table = size.GetSizeTable(tableName);
+                var table = sizeTableManager.GetSizeTable(tableName);
                 var content = BuildCsvContent(table);
 
                 if (!SaveToFile(tableName, content))
