@@ -17,8 +17,3 @@ namespace Autodesk.Revit.Attributes
         public RegenerationAttribute(RegenerationOption option) { }
     }
 }
-
-// Пространства имён, которые проект подключает директивами using
-namespace Autodesk.Revit.DB.Mechanical { internal static class NamespaceMarker { } }
-namespace Autodesk.Revit.DB.Plumbing { internal static class NamespaceMarker { } }
-namespace Autodesk.Revit.DB.Electrical { internal static class NamespaceMarker { } }

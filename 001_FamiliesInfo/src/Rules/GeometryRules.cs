@@ -1,4 +1,3 @@
-using Autodesk.Revit.DB.Mechanical;
 using System.Collections.Generic;
 using Autodesk.Revit.DB;
 

@@ -1,6 +1,3 @@
-using Autodesk.Revit.DB.Mechanical;
-using Autodesk.Revit.DB.Plumbing;
-
 namespace FamiliesInfo.Core.Models
 {
     /// <summary>

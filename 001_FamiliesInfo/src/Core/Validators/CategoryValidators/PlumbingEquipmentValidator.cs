@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Autodesk.Revit.DB;
-using Autodesk.Revit.DB.Electrical;
 using FamiliesInfo.Core.Models;
 using FamiliesInfo.Rules;
 namespace FamiliesInfo.Core.Validators.CategoryValidators

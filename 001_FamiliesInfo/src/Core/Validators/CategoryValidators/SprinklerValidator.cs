@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Autodesk.Revit.DB;
-using Autodesk.Revit.DB.Plumbing;
 using FamiliesInfo.Core.Models;
 using FamiliesInfo.Rules;
 
