@@ -655,7 +655,7 @@ public class MainViewModel : INotifyPropertyChanged, IDisposable
         _cancelRequested = false;
 
         var totalCount = selectedItems.Count;
-        int validCount = 0, invalidCount = 0, warningCount = 0;
+        int validCount = 0, errorCount = 0, invalidCount = 0;
         var processedCount = 0;
 
         // Синхронная валидация с обновлением UI после каждого файла
@@ -689,9 +689,9 @@ public class MainViewModel : INotifyPropertyChanged, IDisposable
                 if (result.Status == ValidationStatus.Valid)
                     validCount++;
                 else if (result.Status == ValidationStatus.Error)
-                    invalidCount++;
+                    errorCount++;
                 else
-                    warningCount++;
+                    invalidCount++;
 
                 processedCount++;
                 var current = Math.Min(processedCount, totalCount);
@@ -706,13 +706,13 @@ public class MainViewModel : INotifyPropertyChanged, IDisposable
             {
                 processedCount++;
                 item.Status = ValidationStatus.Error;
-                invalidCount++;
+                errorCount++;
                 _logService?.Error($"Validation error: {item.FileName}", ex);
                 StatusText = $"Ошибка: {item.FileName} - {ex.Message}";
             }
         }
 
-        _logService?.Info($"Validation complete: {validCount} valid, {warningCount} invalid, {invalidCount} errors");
+        _logService?.Info($"Validation complete: {validCount} valid, {invalidCount} invalid, {errorCount} errors");
 
         IsValidating = false;
         ProgressText = string.Empty;
@@ -892,18 +892,18 @@ public class MainViewModel : INotifyPropertyChanged, IDisposable
                 break;
             case AppState.Completed:
                 var passed = 0;
-                var warnings = 0;
-                var failed = 0;
+                var withViolations = 0;
+                var errors = 0;
                 foreach (var item in ValidationResults)
                 {
                     if (item.IsValid)
                         passed++;
                     else if (item.Result.Status == ValidationStatus.Error)
-                        failed++;
+                        errors++;
                     else
-                        warnings++;
+                        withViolations++;
                 }
-                StatusText = $"Проверено: {ValidationResults.Count} | Валидных: {passed} | С нарушениями: {warnings} | Ошибок: {failed}";
+                StatusText = $"Проверено: {ValidationResults.Count} | Валидных: {passed} | С нарушениями: {withViolations} | Ошибок: {errors}";
                 break;
             case AppState.Error:
                 break;
