@@ -76,10 +76,10 @@ public class ConnectorValidator : BaseValidator
 
             try
             {
-                var sysClass = connector.get_Parameter(BuiltInParameter.RBS_DUCT_SYSTEM_TYPE_PARAM) ??
+                var sysClassParam = connector.get_Parameter(BuiltInParameter.RBS_DUCT_SYSTEM_TYPE_PARAM) ??
                                connector.get_Parameter(BuiltInParameter.RBS_PIPE_SYSTEM_TYPE_PARAM);
-                if (sysClass != null)
-                    connInfo.SystemClassification = sysClass.AsValueString();
+                if (sysClassParam != null)
+                    connInfo.SystemClassification = sysClassParam.AsValueString();
             }
             catch { }
 

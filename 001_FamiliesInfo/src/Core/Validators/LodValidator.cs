@@ -70,9 +70,9 @@ namespace FamiliesInfo.Core.Validators
 
             // Проверяем, есть ли разница в геометрии между уровнями
             // Если геометрия одинакова для всех уровней - возможно, LOD не настроены
-            var uniqueCounts = geometryCounts.Values.Where(c => c > 0).ToList();
+            var nonZeroCounts = geometryCounts.Values.Where(c => c > 0).ToList();
             
-            if (uniqueCounts.Count > 0 && uniqueCounts.Distinct().Count() == 1)
+            if (nonZeroCounts.Count > 0 && nonZeroCounts.Distinct().Count() == 1)
             {
                 yield return Warning("LOD01", "Уровни детализации",
                     "Семейство имеет одинаковую геометрию для всех уровней детализации (Coarse/Medium/Fine)",
