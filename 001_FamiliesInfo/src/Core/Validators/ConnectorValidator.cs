@@ -77,7 +77,7 @@ public class ConnectorValidator : BaseValidator
             try
             {
                 var sysClassParam = connector.get_Parameter(BuiltInParameter.RBS_DUCT_SYSTEM_TYPE_PARAM) ??
-                               connector.get_Parameter(BuiltInParameter.RBS_PIPE_SYSTEM_TYPE_PARAM);
+                                    connector.get_Parameter(BuiltInParameter.RBS_PIPE_SYSTEM_TYPE_PARAM);
                 if (sysClassParam != null)
                     connInfo.SystemClassification = sysClassParam.AsValueString();
             }
