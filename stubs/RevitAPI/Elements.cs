@@ -221,9 +221,9 @@ namespace Autodesk.Revit.DB
 
     public class GenericForm : Element { }
 
-    public class Extrusion : Element { }
+    public class Extrusion : GenericForm { }
 
-    public class Blend : Element { }
+    public class Blend : GenericForm { }
 
     public class ImportInstance : Element { }
 

@@ -58,13 +58,14 @@ namespace FamiliesInfo.Tests
                 """));
             var mostlyWithout = Validate(Families.AirTerminal().RemoveElements("Extrusion").AddElement("""
                 { "class": "Extrusion", "geometry": [
-                    { "class": "Solid", "volume": 1.0, "faces": [ { "material": -1 }, { "material": -1 }, { "material": 501 } ], "detailLevels": [ "Fine" ] },
+                    { "class": "Solid", "volume": 1.0, "faces": [ { "material": -1 }, { "material": -1 }, { "material": 501 } ], "detailLevels": [ "Medium", "Fine" ] },
                     { "class": "Solid", "volume": 0.0, "faces": [ { "material": -1 } ] } ] }
                 """));
 
             Assert.Equal(new[] { "LOD01", "MAT02" }, Ids(sameEverywhere));
             Assert.Equal("Граней без материала: 1 из 3", sameEverywhere.Warnings.Single(w => w.RuleId == "MAT02").Details);
-            Assert.Equal(new[] { "LOD01", "MAT01" }, Ids(mostlyWithout));
+            Assert.Equal(new[] { "MAT01" }, Ids(mostlyWithout));
+            Assert.Equal("Граней без материала: 2 из 3 (67%)", mostlyWithout.Warnings.Single().Details);
         }
     }
 }

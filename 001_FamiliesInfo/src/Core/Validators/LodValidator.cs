@@ -72,7 +72,7 @@ namespace FamiliesInfo.Core.Validators
             // Если геометрия одинакова для всех уровней - возможно, LOD не настроены
             var nonZeroCounts = geometryCounts.Values.Where(c => c > 0).ToList();
             
-            if (nonZeroCounts.Count > 0 && nonZeroCounts.Distinct().Count() == 1)
+            if (nonZeroCounts.Count == detailLevels.Length && nonZeroCounts.Distinct().Count() == 1)
             {
                 yield return Warning("LOD01", "Уровни детализации",
                     "Семейство имеет одинаковую геометрию для всех уровней детализации (Coarse/Medium/Fine)",

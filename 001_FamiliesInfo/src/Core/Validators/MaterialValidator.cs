@@ -26,7 +26,8 @@ namespace FamiliesInfo.Core.Validators
             geometryElements.AddRange(
                 new FilteredElementCollector(familyDoc)
                     .OfClass(typeof(Extrusion))
-                    .Cast<Element>());
+                    .Cast<Element>()
+                    .Where(e => geometryElements.All(g => g.Id != e.Id)));
 
             if (geometryElements.Count == 0)
                 yield break;
