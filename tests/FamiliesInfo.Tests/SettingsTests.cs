@@ -47,7 +47,7 @@ namespace FamiliesInfo.Tests
         }
 
         [Fact]
-        public void Rules_FirstLoadWritesDefaults_LaterLoadsReadFile_ResetRestores()
+        public void Rules_FirstLoadWritesDefaults_LaterLoadsReadFile_ResetRestores_UnreadableFileKept()
         {
             var service = new ValidationRulesService();
             var path = Path.Combine(SettingsFolder, "validation-rules.json");
@@ -60,12 +60,16 @@ namespace FamiliesInfo.Tests
             var second = new ValidationRulesService().LoadRules();
             service.ResetToDefaults();
             var reset = service.LoadRules();
+            File.WriteAllText(path, "{ \"version\": ");
+            var unreadable = service.LoadRules();
 
             Assert.Equal(new[] { "P01", "P02", "P03", "P04", "P05", "P06" }, first.ParameterRules.Select(r => r.Id));
             Assert.False(second.ParameterRules.Single(r => r.Id == "P06").IsActive);
             Assert.Equal(5, second.ConnectorRules.Single(r => r.Id == "C01").GetParameter<int>("MinCount"));
             Assert.Equal(10.0, second.FileLimitRules.Single(r => r.Id == "F01").GetParameter<double>("ErrorValue"));
             Assert.True(reset.ParameterRules.Single(r => r.Id == "P06").IsActive);
+            Assert.Equal(6, unreadable.ParameterRules.Count);
+            Assert.Equal("{ \"version\": ", File.ReadAllText(path));
         }
 
         [Fact]

@@ -47,7 +47,8 @@ namespace FamiliesInfo.Core.Services
             }
             catch
             {
-                // Fall through to defaults
+                // Файл не читается — правила по умолчанию, файл пользователя не перезаписываем
+                return GetDefaultRules();
             }
 
             var defaultRules = GetDefaultRules();
