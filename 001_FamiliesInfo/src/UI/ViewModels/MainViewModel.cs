@@ -431,8 +431,8 @@ public class MainViewModel : INotifyPropertyChanged, IDisposable
                     scannedCount++;
                     ProgressText = $"Сканирование: {scannedCount}";
 
-                    AddFamilyFile(file);
-                    addedCount++;
+                    if (AddFamilyFile(file))
+                        addedCount++;
 
                     // Обновляем UI каждые 10 файлов
                     if (scannedCount % 10 == 0)
@@ -501,13 +501,13 @@ public class MainViewModel : INotifyPropertyChanged, IDisposable
         }
     }
 
-    private void AddFamilyFile(string filePath)
+    private bool AddFamilyFile(string filePath)
     {
         // Не добавляем дубликаты
         foreach (var item in FamilyItems)
         {
             if (item.FilePath.Equals(filePath, StringComparison.OrdinalIgnoreCase))
-                return;
+                return false;
         }
 
         var familyItem = new FamilyItemViewModel(filePath);
@@ -515,6 +515,7 @@ public class MainViewModel : INotifyPropertyChanged, IDisposable
         familyItem.PropertyChanged += OnFamilyItemPropertyChanged;
 
         FamilyItems.Add(familyItem);
+        return true;
     }
 
     private void OnFamilyItemPropertyChanged(object? sender, PropertyChangedEventArgs e)
