@@ -132,13 +132,13 @@ namespace FamiliesInfo.Core.Validators.CategoryValidators
         #endregion
 
         /// <summary>
-        /// Проверить что расход воздуха связан с параметром (имеет формулу)
+        /// Проверить что расход жидкости связан с параметром (имеет формулу)
         /// </summary>
         protected bool IsFlowRateLinkedToParameter(ConnectorElement connector, Document familyDoc)
         {
             try
             {
-                var flowRateParam = connector.get_Parameter(BuiltInParameter.RBS_DUCT_FLOW_PARAM);
+                var flowRateParam = connector.get_Parameter(BuiltInParameter.RBS_PIPE_FLOW_PARAM);
                 return flowRateParam != null && familyDoc.FamilyManager?.GetAssociatedFamilyParameter(flowRateParam) != null;
             }
             catch
