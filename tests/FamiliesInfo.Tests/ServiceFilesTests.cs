@@ -66,9 +66,9 @@ namespace FamiliesInfo.Tests
         }
 
         [Fact]
-        public void Regulation_MissingOrUnreadableFileKeepsDefaults()
+        public void Regulation_MissingOrUnreadableFileKeepsDefaults_UnreadableLogged()
         {
-            var regulation = new RegulationService();
+            var regulation = (RegulationService)Services.GetRequiredService<IRegulationService>();
 
             var missing = regulation.Load(Path.Combine(Folder, "Нет.xlsx"));
             var unreadable = regulation.Load(NotAWorkbook());
@@ -77,6 +77,7 @@ namespace FamiliesInfo.Tests
             Assert.Equal("Регламент по умолчанию", regulation.RegulationInfo);
             Assert.Equal("1.0", unreadable.Version);
             Assert.Equal(7, missing.Parameters.Count);
+            Assert.Equal("ERROR", ((LogService)Services.GetRequiredService<ILogService>()).GetRecentLogs(1).Single().Level);
         }
 
         [Fact]

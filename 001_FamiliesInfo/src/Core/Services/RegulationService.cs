@@ -11,11 +11,13 @@ namespace FamiliesInfo.Core.Services
     /// </summary>
     public class RegulationService : IRegulationService
     {
+        private readonly ILogService _logService;
         private RegulationConfig _current;
         private bool _isLoaded;
 
-        public RegulationService()
+        public RegulationService(ILogService logService)
         {
+            _logService = logService;
             _current = CreateDefaultConfig();
             _isLoaded = false;
         }
@@ -59,8 +61,9 @@ namespace FamiliesInfo.Core.Services
                 _isLoaded = true;
                 return _current;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                _logService.Error($"RegulationService: Failed to load Excel: {filePath}", ex);
                 _current = CreateDefaultConfig();
                 _isLoaded = false;
                 return _current;
