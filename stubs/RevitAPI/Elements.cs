@@ -385,8 +385,9 @@ namespace Autodesk.Revit.DB
 
         private FamilySizeTableManager(Document document) { _document = document; }
 
-        public static FamilySizeTableManager GetFamilySizeTableManager(Document document, ElementId familyId)
-            => new FamilySizeTableManager(document);
+        /// <summary>Как в Revit: у семейства, где таблиц выбора не было, менеджера нет (null).</summary>
+        public static FamilySizeTableManager? GetFamilySizeTableManager(Document document, ElementId familyId)
+            => document.Data.SizeTables.Count == 0 ? null : new FamilySizeTableManager(document);
 
         public ICollection<string> GetAllSizeTableNames() => _document.Data.SizeTables.Keys.ToList();
 

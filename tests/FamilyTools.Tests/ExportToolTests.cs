@@ -74,6 +74,19 @@ namespace FamilyTools.Tests
         }
 
         [Fact]
+        public void ExportSizeTables_WriteFailureIsReported()
+        {
+            var document = Open(TwoTables);
+
+            ToolResult result;
+            using (AnswerDialogs("/proc")) // в /proc файл не создать даже root
+                result = Run(document, Export);
+
+            Assert.Equal(ToolResultStatus.Failed, result.Status);
+            Assert.StartsWith("Ошибка: Не удалось сохранить /proc/Размеры.csv: ", result.Message);
+        }
+
+        [Fact]
         public void ExportSizeTables_WithoutTables_NoChanges()
         {
             var result = Run(Open("{}"), Export);

@@ -21,7 +21,7 @@ namespace FamilyTools.Core.Tools.Export
                 Document, 
                 Document.OwnerFamily.Id);
 
-            var tableNames = sizeTableManager.GetAllSizeTableNames();
+            var tableNames = sizeTableManager?.GetAllSizeTableNames() ?? new List<string>();
             
             if (tableNames.Count == 0)
             {
@@ -129,9 +129,9 @@ namespace FamilyTools.Core.Tools.Export
                     writer.WriteLine(content);
                     return true;
                 }
-                catch
+                catch (System.Exception ex)
                 {
-                    return false;
+                    throw new IOException($"Не удалось сохранить {dialog.FileName}: {ex.Message}", ex);
                 }
             }
             return false;
