@@ -92,6 +92,19 @@ namespace FamilyTools.Tests
         }
 
         [Fact]
+        public void RenameFamily_FolderNamedAsFamilyStaysTheFolder()
+        {
+            Directory.CreateDirectory(Path.Combine(Folder, "Насос"));
+            var document = Open(Pump, Path.Combine("Насос", "Насос.rfa"));
+            Answer("2");
+
+            var result = Run(document, RenameFamily);
+
+            Assert.Equal(ToolResultStatus.Success, result.Status);
+            Assert.Equal(Path.Combine(Folder, "Насос", "Р1_ОБР_Насос_Grundfos_UPS 25-40_V24.rfa"), document.PathName);
+        }
+
+        [Fact]
         public void RenameFamily_UnknownCategoryFails()
         {
             var document = Open("""{ "category": "OST_DuctTerminal", "categoryName": "Воздухораспределители" }""", "Решетка.rfa");

@@ -61,7 +61,7 @@ namespace FamilyTools.Core.Tools.Naming
             }
 
             var sourcePath = Document.PathName;
-            var targetPath = sourcePath.Replace(Document.Title, fileName);
+            var targetPath = Path.Combine(Path.GetDirectoryName(sourcePath), fileName + Path.GetExtension(sourcePath));
 
             Document.SaveAs(targetPath);
 
