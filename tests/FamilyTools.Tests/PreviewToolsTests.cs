@@ -44,7 +44,7 @@ namespace FamilyTools.Tests
         }
 
         [Fact]
-        public void Create3DPreview_SecondRunFailsAndRollsBack()
+        public void Create3DPreview_SecondRunReplacesPreview()
         {
             var document = Open(Family(0));
             var viewModel = new UI.ViewModels.MainViewModel(document);
@@ -53,10 +53,11 @@ namespace FamilyTools.Tests
 
             var result = Run(viewModel, "Создать 3D превью");
 
-            Assert.Equal(ToolResultStatus.Failed, result.Status);
-            Assert.StartsWith("Ошибка:", result.Message);
+            Assert.Equal(ToolResultStatus.Success, result.Status);
             Assert.Equal(before, new FilteredElementCollector(document).ToElementIds().Count);
-            Assert.Equal("Preview", new FilteredElementCollector(document).OfClass(typeof(View3D)).Single().Name);
+            var view = new FilteredElementCollector(document).OfClass(typeof(View3D)).Single();
+            Assert.Equal("Preview", view.Name);
+            Assert.Equal(view.Id, document.GetDocumentPreviewSettings().PreviewViewId);
         }
 
         [Fact]
@@ -71,10 +72,11 @@ namespace FamilyTools.Tests
         }
 
         [Fact]
-        public void CreatePlanPreview_DuplicatesFloorPlanAsPreview_BesideThe3DPreview()
+        public void CreatePlanPreview_DuplicatesFloorPlanAsPreview_BesideThe3DPreview_AgainReplacesIt()
         {
             var document = Open(Family(0));
             Run(document, "Создать 3D превью"); // имя вида уникально только среди видов того же типа
+            Run(document, "Создать план превью");
 
             var result = Run(document, "Создать план превью");
 

@@ -72,6 +72,10 @@ namespace FamilyTools.Core.Tools.Preview
             {
                 t.Start();
                 var view3D = View3D.CreateIsometric(Document, viewFamilyTypeId);
+                // Прежний вид 'Preview' заменяется новым
+                var oldPreview = new FilteredElementCollector(Document).OfClass(typeof(View3D)).FirstOrDefault(q => q.Name == "Preview");
+                if (oldPreview != null)
+                    Document.Delete(oldPreview.Id);
                 view3D.Name = "Preview";
                 view3D.DetailLevel = ViewDetailLevel.Fine;
                 view3D.DisplayStyle = DisplayStyle.ShadingWithEdges;

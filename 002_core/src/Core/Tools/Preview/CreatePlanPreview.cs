@@ -38,6 +38,11 @@ namespace FamilyTools.Core.Tools.Preview
             {
                 var duplicateId = existingPlan.Duplicate(ViewDuplicateOption.WithDetailing);
                 var planView = Document.GetElement(duplicateId) as ViewPlan;
+                // Прежний план 'Preview' заменяется новым
+                var oldPreview = new FilteredElementCollector(Document).OfClass(typeof(ViewPlan)).Cast<ViewPlan>()
+                    .FirstOrDefault(q => q.ViewType == ViewType.FloorPlan && q.Name == "Preview");
+                if (oldPreview != null)
+                    Document.Delete(oldPreview.Id);
                 planView.Name = "Preview";
 
                 ConfigureView(planView);
