@@ -73,7 +73,8 @@ namespace FamilyTools.UI.Views
             _hideTask = thisTask;
             await thisTask;
             
-            if (_hideTask == thisTask)
+            // Ошибка висит до закрытия: таймер прежнего уведомления её не скрывает
+            if (_hideTask == thisTask && _viewModel.ToastType != ToastType.Error)
             {
                 this.Dispatcher.Invoke(() =>
                 {
